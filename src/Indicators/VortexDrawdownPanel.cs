@@ -277,7 +277,7 @@ namespace NinjaTrader.NinjaScript.Indicators
 
             Brush colour = Brushes.LimeGreen;
             // Breach and Critical share red, so only the alerts tell them apart.
-            if (r.Status == VxPanelStatus.Breach || r.Status == VxPanelStatus.Critical)
+            if (r.Status == VxPanelStatus.Breached || r.Status == VxPanelStatus.Critical)
                 colour = Brushes.Red;
             else if (r.Status == VxPanelStatus.Warn)
                 colour = Brushes.Orange;

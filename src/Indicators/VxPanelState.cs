@@ -47,6 +47,11 @@ namespace NinjaTrader.NinjaScript.Indicators
                 }
                 else if (k == "daykey")
                     s.DayKey = v;
+                else if (k == "last")
+                {
+                    if (double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+                        s.LastBalance = d;
+                }
                 else if (k == "daystart")
                 {
                     if (double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
@@ -68,14 +73,14 @@ namespace NinjaTrader.NinjaScript.Indicators
 
         /// <summary>
         /// Invariant culture keeps the decimal point stable on any PC locale so Parse can read it
-        /// back. "0.##" keeps cents, e.g. 50123.456 is written as 50123.46. LastBalance is not
-        /// written.
+        /// back. "0.##" keeps cents, e.g. 50123.456 is written as 50123.46.
         /// </summary>
         public string Serialize()
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("peak=").Append(Peak.ToString("0.##", CultureInfo.InvariantCulture)).Append('\n');
             sb.Append("daykey=").Append(DayKey).Append('\n');
+            sb.Append("last=").Append(LastBalance.ToString("0.##", CultureInfo.InvariantCulture)).Append('\n');
             if (HasDayStart)
                 sb.Append("daystart=").Append(DayStart.ToString("0.##", CultureInfo.InvariantCulture)).Append('\n');
             foreach (KeyValuePair<string, double> p in Days)
