@@ -247,12 +247,12 @@ namespace NinjaTrader.NinjaScript.Indicators
                 ? netLiq - unrealized : netLiq;
 
             // The broker's own start-of-day value, when it exposes one.
-            double? brokerToday = null;
-            double daily = account.Get(AccountItem.SodLiquidatingValue, Currency.UsDollar);
+            double? brokerDayStart = null;
+            double sodValue = account.Get(AccountItem.SodLiquidatingValue, Currency.UsDollar);
             // A zero or negative value counts as not exposed. In ClosedTradesOnly mode the broker
             // value is never used, so the day start comes from the saved state.
-            if (daily > 0 && BalanceSource == VxBalanceMode.NetLiquidation)
-                brokerToday = daily;
+            if (sodValue > 0 && BalanceSource == VxBalanceMode.NetLiquidation)
+                brokerDayStart = sodValue;
 
             // A fresh inputs object each refresh lets the preset override values without touching
             // the properties.
@@ -273,7 +273,7 @@ namespace NinjaTrader.NinjaScript.Indicators
             };
             VxPanelMath.ApplyPreset(FirmPreset, inp);
 
-            VxPanelResult r = VxPanelMath.Evaluate(inp, state, balance, brokerToday, now);
+            VxPanelResult r = VxPanelMath.Evaluate(inp, state, balance, brokerDayStart, now);
 
             Brush colour = Brushes.LimeGreen;
             // Breach and Critical share red, so only the alerts tell them apart.
