@@ -96,10 +96,10 @@ namespace NinjaTrader.NinjaScript.Indicators
             bool changed = false;
             // The peak never sits below the starting balance (a negative one counts as 0), and it
             // only rises.
-            double floor0 = Math.Max(startingBalance, 0);
-            if (Peak < Math.Max(balance, floor0))
+            double minPeak = Math.Max(startingBalance, 0);
+            if (Peak < Math.Max(balance, minPeak))
             {
-                Peak = Math.Max(balance, floor0);
+                Peak = Math.Max(balance, minPeak);
                 changed = true;
             }
             if (DayKey != dayKey)
